@@ -1,0 +1,8 @@
+namespace Button
+{
+	public enum Alignment
+	{
+		right = 0,
+		bottom = 1,
+	}
+}

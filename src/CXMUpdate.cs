@@ -1,0 +1,68 @@
+using System;
+using System.Text;
+using System.Windows.Forms;
+using System.IO;
+using System.Diagnostics;
+using System.Reflection;
+
+namespace NorneRo
+{
+    class CXMUpdate
+    {
+        static public void XMAutoUpdate()//自动更新函数
+        {
+            Version appVer = Assembly.GetExecutingAssembly().GetName().Version;
+            string verStr = string.Format("{0}.{1}", appVer.Major, appVer.Minor);
+
+            string str = CXMUserAuthentic.XMGetContentFromServer("http://update.example/wapsoft/market/cn/wm.htm");
+            if (str.Equals(""))
+            {
+                return;
+            }
+            string strNewVer = string.Empty;
+            string strUrl = String.Empty;
+            string[] after = null;
+            char[] a={'|'};
+            after = str.Split(a);
+            if (after.Length >= 2)
+            {
+                strNewVer = after[0];
+                strUrl = after[1];
+            }
+            if (verStr.Equals(strNewVer))
+            {
+                return;
+            }
+
+            if (MessageBox.Show(global::NorneRo.Properties.Resources.ResourceManager.GetString("XMUpdateMsg"), global::NorneRo.Properties.Resources.ResourceManager.GetString("XMNorneRo"), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+            {
+                int n = strUrl.LastIndexOf('/');
+                string strFile = strUrl.Substring(++n);
+
+                CXMDownload cxDown = new CXMDownload(strUrl, strFile, 0, 1, 1000, false);
+
+                cxDown.XMGetFilesFromServer();
+
+                string strSavePath = CXMUserInfo.GetCurrentPath();
+
+                string strSrc = strSavePath + CXMUserInfo.GetFolderBySuffix(strFile.Substring(strFile.LastIndexOf('.') + 1)) + "\\";
+                if (!Directory.Exists(strSrc))
+                {
+                    Directory.CreateDirectory(strSrc);
+                }
+                strSrc += strFile;
+                string strUpdatePath = strSavePath + "update\\";
+
+                if (!Directory.Exists(strUpdatePath))
+                {
+                    Directory.CreateDirectory(strUpdatePath);
+                }
+                strUpdatePath += strFile;
+                //cab ,upgrade cmd use cab
+                File.Move(strSrc, strUpdatePath);
+                Process.Start("wceload.exe", strUpdatePath);
+                Application.Exit();
+            }
+        }
+    }
+}
