@@ -18,10 +18,10 @@ namespace NorneRo
         {
             try
             {
-                // Returns the directory of the executing assembly plus a trailing backslash, and
+                // Returns the directory of the executing assembly plus a trailing separator, and
                 // every caller appends file names directly to it. Returns empty on failure.
-                String strPath=Path.GetDirectoryName (Assembly .GetExecutingAssembly ().GetName ().CodeBase );
-                strPath+=@"\";
+                String strPath=Path.GetDirectoryName (Assembly .GetExecutingAssembly ().Location );
+                strPath+=Path.DirectorySeparatorChar;
                 return strPath;
             }
             catch
@@ -167,11 +167,11 @@ namespace NorneRo
         /// </summary>
         /// <param name="nFolderType"></param>
         /// <returns></returns>
-        public static String GetFolderByType(int nFolderType)
+        public static String GetFolderByType(FOLDERTYPE nFolderType)
         {
             // Codes 0 to 9 map to fixed folder names, and any other code returns empty. Type 1 and
             // unknown suffixes both lead to "Other".
-            switch(nFolderType)
+            switch((int)nFolderType)
             {
                 case 0:
                     return "Web";

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 namespace NorneRo
 {
     using ICSharpCode.SharpZipLib.Zip;
-    using ICSharpCode.SharpZipLib.Checksums;
     using ICSharpCode.SharpZipLib.GZip;
     /// <summary>
     /// Zip extraction built on SharpZipLib.

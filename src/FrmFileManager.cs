@@ -53,40 +53,40 @@ namespace NorneRo
             // Every bitmap is loaded from the UI folder next to the program. A missing png throws
             // here and the form is never created.
             string strCurrPath = CXMUserInfo.GetCurrentPath();
-            bmpBtnWebN = new Bitmap(strCurrPath + @"UI\btn_web_o.png");
-            bmpBtnWebP = new Bitmap(strCurrPath + @"UI\btn_web_s.png");
+            bmpBtnWebN = new Bitmap(strCurrPath + @"UI/btn_web_o.png");
+            bmpBtnWebP = new Bitmap(strCurrPath + @"UI/btn_web_s.png");
             btnWeb.ButtonImage = bmpBtnWebN;
             btnWeb.ButtonPressedImage = bmpBtnWebP;
-            bmpBtnBookN = new Bitmap(strCurrPath + @"UI\btn_txt_o.png");
-            bmpBtnBookP = new Bitmap(strCurrPath + @"UI\btn_txt_s.png");
+            bmpBtnBookN = new Bitmap(strCurrPath + @"UI/btn_txt_o.png");
+            bmpBtnBookP = new Bitmap(strCurrPath + @"UI/btn_txt_s.png");
             btnBook.ButtonImage = bmpBtnBookN;
             btnBook.ButtonPressedImage = bmpBtnBookP;
-            bmpBtnImageN = new Bitmap(strCurrPath + @"UI\btn_image_o.png");
-            bmpBtnImageP = new Bitmap(strCurrPath + @"UI\btn_image_s.png");
+            bmpBtnImageN = new Bitmap(strCurrPath + @"UI/btn_image_o.png");
+            bmpBtnImageP = new Bitmap(strCurrPath + @"UI/btn_image_s.png");
             btnImage.ButtonImage = bmpBtnImageN;
             btnImage.ButtonPressedImage = bmpBtnImageP;
-            bmpBtnVideoN = new Bitmap(strCurrPath + @"UI\btn_video_o.png");
-            bmpBtnVideoP = new Bitmap(strCurrPath + @"UI\btn_video_s.png");
+            bmpBtnVideoN = new Bitmap(strCurrPath + @"UI/btn_video_o.png");
+            bmpBtnVideoP = new Bitmap(strCurrPath + @"UI/btn_video_s.png");
             btnVideo.ButtonImage = bmpBtnVideoN;
             btnVideo.ButtonPressedImage = bmpBtnVideoP;
-            bmpBtnAudioN = new Bitmap(strCurrPath + @"UI\btn_mp3_o.png");
-            bmpBtnAudioP = new Bitmap(strCurrPath + @"UI\btn_mp3_s.png");
+            bmpBtnAudioN = new Bitmap(strCurrPath + @"UI/btn_mp3_o.png");
+            bmpBtnAudioP = new Bitmap(strCurrPath + @"UI/btn_mp3_s.png");
             btnAudio.ButtonImage = bmpBtnAudioN;
             btnAudio.ButtonPressedImage = bmpBtnAudioP;
-            bmpBtnSoftN = new Bitmap(strCurrPath + @"UI\btn_apps_o.png");
-            bmpBtnSoftP = new Bitmap(strCurrPath + @"UI\btn_apps_s.png");
+            bmpBtnSoftN = new Bitmap(strCurrPath + @"UI/btn_apps_o.png");
+            bmpBtnSoftP = new Bitmap(strCurrPath + @"UI/btn_apps_s.png");
             btnSoft.ButtonImage = bmpBtnSoftN;
             btnSoft.ButtonPressedImage = bmpBtnSoftP;
-            bmpBtnUrlN = new Bitmap(strCurrPath + @"UI\btn_url_o.png");
-            bmpBtnUrlP = new Bitmap(strCurrPath + @"UI\btn_url_s.png");
+            bmpBtnUrlN = new Bitmap(strCurrPath + @"UI/btn_url_o.png");
+            bmpBtnUrlP = new Bitmap(strCurrPath + @"UI/btn_url_s.png");
             btnUrl.ButtonImage = bmpBtnUrlN;
             btnUrl.ButtonPressedImage = bmpBtnUrlP;
-            bmpBtnOtherN = new Bitmap(strCurrPath + @"UI\btn_other_o.png");
-            bmpBtnOtherP = new Bitmap(strCurrPath + @"UI\btn_other_s.png");
+            bmpBtnOtherN = new Bitmap(strCurrPath + @"UI/btn_other_o.png");
+            bmpBtnOtherP = new Bitmap(strCurrPath + @"UI/btn_other_s.png");
             btnOther.ButtonImage = bmpBtnOtherN;
             btnOther.ButtonPressedImage = bmpBtnOtherP;
-            bmpBtnReturnN = new Bitmap(strCurrPath + @"UI\btn_return_o.png");
-            bmpBtnReturnP = new Bitmap(strCurrPath + @"UI\btn_return_s.png");
+            bmpBtnReturnN = new Bitmap(strCurrPath + @"UI/btn_return_o.png");
+            bmpBtnReturnP = new Bitmap(strCurrPath + @"UI/btn_return_s.png");
             btnReturn.ButtonImage = bmpBtnReturnN;
             btnReturn.ButtonPressedImage = bmpBtnReturnP;
 
@@ -129,7 +129,7 @@ namespace NorneRo
         private void btnBook_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.TXT);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIABOOK);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -144,7 +144,7 @@ namespace NorneRo
         private void btnImage_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.IMG);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIAIMAGE);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -156,7 +156,7 @@ namespace NorneRo
         private void btnVideo_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.VIDEO);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIAVIDEO);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -168,7 +168,7 @@ namespace NorneRo
         private void btnAudio_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.AUDIO);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIAAUDIO);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -180,7 +180,7 @@ namespace NorneRo
         private void btnSoft_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.SOFT);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIASOFT);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -192,7 +192,7 @@ namespace NorneRo
         private void btnUrl_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.URL);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIAURL);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {
@@ -204,7 +204,7 @@ namespace NorneRo
         private void btnOther_Click(object sender, System.EventArgs e)
         {
             string strFileFullPath = CXMUserInfo.GetCurrentPath();
-            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.OTHER);
+            strFileFullPath += CXMUserInfo.GetFolderByType(FOLDERTYPE.XMEDIAOTHER);
             //verify if the document exist
             if (!Directory.Exists(strFileFullPath))
             {

@@ -53,8 +53,8 @@ namespace NorneRo
             this.lblTips = new System.Windows.Forms.Label();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.lblTitle = new System.Windows.Forms.Label();
-            this.btnCancel = new global::NorneRo.Button.ImageButton();
-            this.btnConfirm = new global::NorneRo.Button.ImageButton();
+            this.btnCancel = new Button.ImageButton();
+            this.btnConfirm = new Button.ImageButton();
             this.SuspendLayout();
             // 
             // lblUsername

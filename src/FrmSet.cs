@@ -47,7 +47,7 @@ namespace NorneRo
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager c = new System.ComponentModel.ComponentResourceManager(typeof(NorneRo.FrmSet));
+            System.ComponentModel.ComponentResourceManager c = new System.ComponentModel.ComponentResourceManager(typeof(FrmSet));
             this.cbAutoUpdate = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 

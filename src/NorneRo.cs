@@ -241,24 +241,24 @@ namespace NorneRo
             //按钮初始化为图片背景
             //btnFileManager
             String strCurPath=CXMUserInfo.GetCurrentPath();
-            btnFileManagerN=new Bitmap(strCurPath+@"UI\btn_fmanager.png");
-            btnFileManagerP=new Bitmap(strCurPath+@"UI\btn_fmanager_s.png");
+            btnFileManagerN=new Bitmap(strCurPath+@"UI/btn_fmanager.png");
+            btnFileManagerP=new Bitmap(strCurPath+@"UI/btn_fmanager_s.png");
 
             btnFileManager.ButtonImage=btnFileManagerN;
             btnFileManager.ButtonPressedImage =btnFileManagerP;
 
-            btnOfflineFileN=new Bitmap(strCurPath+@"UI\btn_OD.png");
-            btnOfflineFileP=new Bitmap(strCurPath+@"UI\btn_OD_s.png");
+            btnOfflineFileN=new Bitmap(strCurPath+@"UI/btn_OD.png");
+            btnOfflineFileP=new Bitmap(strCurPath+@"UI/btn_OD_s.png");
             btnOfflineFile.ButtonImage=btnOfflineFileN;
             btnOfflineFile.ButtonPressedImage =btnOfflineFileP;
 
-            btnResDownloadN=new Bitmap(strCurPath+@"UI\btn_download.png");
-            btnResDownloadP=new Bitmap(strCurPath+@"UI\btn_download.png");
+            btnResDownloadN=new Bitmap(strCurPath+@"UI/btn_download.png");
+            btnResDownloadP=new Bitmap(strCurPath+@"UI/btn_download.png");
             btnResDownload.ButtonImage =btnResDownloadN;
             btnResDownload.ButtonPressedImage =btnResDownloadP;
 
-            btnLANFileN=new Bitmap(strCurPath+@"UI\btn_BM.png");
-            btnLANFileP=new Bitmap(strCurPath+@"UI\btn_BM_s.png");
+            btnLANFileN=new Bitmap(strCurPath+@"UI/btn_BM.png");
+            btnLANFileP=new Bitmap(strCurPath+@"UI/btn_BM_s.png");
             btnLANFile.ButtonImage=btnLANFileN;
             btnLANFile.ButtonPressedImage =btnLANFileP;
 
@@ -274,8 +274,8 @@ namespace NorneRo
             btnResDownload.Top =btnFileManager.Bottom+10;
             btnLANFile.Top=btnResDownload.Top;
             
-            bmpBtnNormal =new Bitmap (strCurPath +@"UI\btn_o.png");
-            bmpBtnPress =new Bitmap (strCurPath +@"UI\btn_s.png");
+            bmpBtnNormal =new Bitmap (strCurPath +@"UI/btn_o.png");
+            bmpBtnPress =new Bitmap (strCurPath +@"UI/btn_s.png");
             btnSet.ButtonImage =bmpBtnNormal;
             btnSet.ButtonPressedImage =bmpBtnPress;
             btnSet.Left=20;
@@ -340,6 +340,8 @@ namespace NorneRo
             // The handlers are attached before the threads start, so progress raised by the
             // listener reaches this form from the first connection.
             xTcp.OnShowFrmXMProgress+=new CXMediaTCP.DShowFrmXMProgress (ShowFrmXMProgress);
+            xFileTcp.OnXMSetProgress+=new CXMediaTCP.DXMSetProgress (XMProgressCall);
+            xFileTcp.OnShowFrmXMProgress+=new CXMediaTCP.DShowFrmXMProgress (ShowFrmXMProgress);
             // This is a static reference, so only one main form can be the target of the listener
             // callbacks.
             CXMediaTCP.frmMain=this;  //获取该窗体，以在回调函数中简单调用
