@@ -209,9 +209,6 @@ namespace NorneRo
             return nRet;
         }
 
-        /// <summary>
-        /// This wrapper always returns 0, whatever the library reports in cbOutput.
-        /// </summary>
         public static int XMDelAllContactFromOutlook()
         {
             int nRet = 0;
@@ -220,6 +217,7 @@ namespace NorneRo
             int cbOutput = 0;
             IntPtr pOutBuffer = IntPtr.Zero;
             XMDevDelAllContactFromOutlook(cbInput, pInput, ref cbOutput, ref pOutBuffer, IntPtr.Zero);
+            nRet = cbOutput;
             return nRet;
         }
 
