@@ -109,7 +109,7 @@ namespace NorneRo
 							string strDst;
 							strDst = strFile;
 							int n = strDst.LastIndexOf('.');
-							strDst = strDst.Substring(0, ++n);
+							strDst = strDst.Substring(0, n);
 							strDst += ".html";
 
 							if (!File.Exists(strDst))

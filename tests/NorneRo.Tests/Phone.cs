@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using NorneRo;
+using Servers;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorneRoTests
+{
+    /// <summary>
+    /// Starts the program as Program.Main does, on a thread of its own, and drives its forms.
+    /// The first use points the program's servers and device at this machine.
+    /// </summary>
+    sealed class Phone : IDisposable
+    {
+        public static readonly string Folder = CXMUserInfo.GetCurrentPath();
+        public static readonly string ServerData = Path.Combine(Path.GetTempPath(), "norne-serverdata");
+
+        static Phone()
+        {
+            foreach (string dir in new[] { "Web", "Other", "Book", "Image", "Audio", "Video", "Soft", "Url", "user", "Tmp", "update", "device" })
+            {
+                if (Directory.Exists(Folder + dir))
+                {
+                    Directory.Delete(Folder + dir, true);
+                }
+            }
+            if (Directory.Exists(ServerData))
+            {
+                Directory.Delete(ServerData, true);
+            }
+            Directory.CreateDirectory(Path.Combine(ServerData, "files", "alice"));
+            File.WriteAllText(Path.Combine(ServerData, "users.txt"), "alice secret\n");
+            Directory.CreateDirectory(@"\Windows");
+            Environment.SetEnvironmentVariable("XMDEVICE_DIR", Folder + "device");
+            Environment.SetEnvironmentVariable("WCELOAD_LOG", Folder + "wceload.log");
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:8090");
+            new Server(8090, ServerData).Start();
+        }
+
+        public readonly global::NorneRo.NorneRo Form;
+        private readonly Thread ui;
+
+        public Phone()
+        {
+            ManualResetEvent shown = new ManualResetEvent(false);
+            global::NorneRo.NorneRo form = null;
+            Exception failure = null;
+            ui = new Thread(() =>
+            {
+                try
+                {
+                    form = new global::NorneRo.NorneRo();
+                    form.Load += (s, e) => shown.Set();
+                    Application.Run(form);
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                    shown.Set();
+                }
+            });
+            ui.Start();
+            Assert(shown.WaitOne(30000) && failure == null, "the main menu did not open: " + failure);
+            Form = form;
+            WaitFor(() => CXMediaTCP.frmMain == Form && Listening(5051) && Listening(5052));
+        }
+
+        public static bool Listening(int port)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", port).Close();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public static void WaitFor(Func<bool> done, int ms = 20000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            while (!done())
+            {
+                Assert(DateTime.Now < end, "timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        private static void Assert(bool ok, string what)
+        {
+            if (!ok)
+            {
+                throw new Xunit.Sdk.XunitException(what);
+            }
+        }
+
+        /// <summary>Runs f on the thread that owns c.</summary>
+        public static T Ui<T>(Control c, Func<T> f)
+        {
+            return (T)c.Invoke(f);
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>Clicks the named control of form as a user would; a modal click returns at once.</summary>
+        public static void Click(Control form, string name, bool modal = false)
+        {
+            Control c = Field<Control>(form, name);
+            MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            Action click = () => onClick.Invoke(c, new object[] { EventArgs.Empty });
+            if (modal)
+            {
+                c.BeginInvoke(click);
+            }
+            else
+            {
+                try
+                {
+                    c.Invoke(click);
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw e.InnerException;
+                }
+            }
+        }
+
+        public static T OpenForm<T>() where T : Form
+        {
+            T form = null;
+            WaitFor(() => (form = Application.OpenForms.OfType<T>().LastOrDefault()) != null);
+            return form;
+        }
+
+        public static void Close(Form form)
+        {
+            form.Invoke((Action)form.Close);
+        }
+
+        /// <summary>Waits for a message box, answers it and returns its text.</summary>
+        public static string AnswerMessageBox(DialogResult answer = DialogResult.OK)
+        {
+            Form box = null;
+            WaitFor(() => (box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null);
+            string text = Field<string>(box, "msgbox_text");
+            MethodInfo click = box.GetType().GetMethod(answer == DialogResult.OK ? "OkClick" : answer + "Click",
+                BindingFlags.NonPublic | BindingFlags.Instance);
+            box.Invoke((Action)(() => click.Invoke(box, new object[] { box, EventArgs.Empty })));
+            return text;
+        }
+
+        public void Dispose()
+        {
+            if (ui.IsAlive)
+            {
+                Click(Form, "btnExit");
+                ui.Join(20000);
+            }
+        }
+    }
+}
