@@ -19,7 +19,7 @@ namespace NorneRo
         /// <summary>
         /// Fires on every tick or untick, and each change is written at once through
         /// CXMUserInfo.WriteUpdateInfo with no save step. Setting Checked in InitializeComponent
-        /// happens before this handler is attached, so that default writes nothing.
+        /// happens before this handler is attached, so showing the saved choice writes nothing.
         /// </summary>
         private void cbAutoUpdate_CheckStateChanged(object sender, EventArgs e)
         {
@@ -56,7 +56,7 @@ namespace NorneRo
             c.ApplyResources(this.cbAutoUpdate, "cbAutoUpdate");
             this.cbAutoUpdate.ForeColor = System.Drawing.Color.White;
             this.cbAutoUpdate.Name = "cbAutoUpdate";
-            this.cbAutoUpdate.Checked = true;
+            this.cbAutoUpdate.Checked = CXMUserInfo.XMIsAutoUpdate();
             this.cbAutoUpdate.CheckStateChanged += new System.EventHandler(this.cbAutoUpdate_CheckStateChanged);
             // 
             // FrmSet

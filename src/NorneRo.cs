@@ -365,6 +365,12 @@ namespace NorneRo
             }
             //禁用本地WiFi对应的MSG消息，可以屏蔽系统的WiFi提示！
             CXMInvokeDll.XMStopMsgIntercept();
+
+            //启动时自动更新
+            if (CXMUserInfo.XMIsAutoUpdate())
+            {
+                CXMUpdate.XMAutoUpdate();
+            }
         }
 
         /// <summary>
