@@ -244,10 +244,11 @@ namespace NorneRo
 			bool bOut = true;
 			try
 			{
+				int nIdStart = strMsg.IndexOf("<id>") + 4;
+				strId = strMsg.Substring(nIdStart, strMsg.IndexOf("</id>") - nIdStart);
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
 				doc.LoadXml("<msg>" + strMsg.Substring(1) + "</msg>");
-				strId = doc.SelectSingleNode("msg/id").InnerText;
 				XmlNode body = doc.SelectSingleNode("msg/body");
 				string strIn = XMField(body, "in");
 				string strTmp = XMField(body, "folder");
