@@ -60,8 +60,10 @@ namespace NorneRo
                 strUpdatePath += strFile;
                 //cab ,upgrade cmd use cab
                 File.Move(strSrc, strUpdatePath);
-                Process.Start("wceload.exe", strUpdatePath);
-                Application.Exit();
+                Process.Start("wceload.exe", "\"" + strUpdatePath + "\"");
+                // Application.Exit ends the message loop of the thread that calls it, so it runs on
+                // the main form's thread (this check runs on a pool thread).
+                CXMediaTCP.frmMain.Invoke(new MethodInvoker(Application.Exit));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using NorneRo;
 using PCApp;
@@ -62,12 +63,14 @@ namespace NorneRoTests
             using (new Phone())
             {
                 Task<System.Collections.Generic.List<string>> files = Task.Run(() => PCLink.Receive(6200, got, 2));
+                Thread.Sleep(500);
                 Assert.Equal(Answer(7, "2"), PCLink.Message(7, "<port>6200</port><path>D:\\in\\</path><file>" + src + "/one.txt</file><file>" + src + "/album/two.txt</file>"));
                 Assert.True(files.Wait(10000));
                 Assert.Equal("one", File.ReadAllText(got + "/D/in/one.txt"));
                 Assert.Equal("two", File.ReadAllText(got + "/D/in/two.txt"));
 
                 Task<System.Collections.Generic.List<string>> folder = Task.Run(() => PCLink.Receive(6201, got, 2));
+                Thread.Sleep(500);
                 Assert.Equal(Answer(8, "1"), PCLink.Message(8, "<port>6201</port><path>D:\\copy</path><folder>" + src + "/album</folder>"));
                 Assert.True(folder.Wait(10000));
                 Assert.Equal("two", File.ReadAllText(got + "/D/copy/album/two.txt"));

@@ -9,6 +9,7 @@ using NorneRo;
 using Servers;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestCollectionOrderer("NorneRoTests.UpdateLast", "NorneRo.Tests")]
 
 namespace NorneRoTests
 {
@@ -36,6 +37,7 @@ namespace NorneRoTests
             }
             Directory.CreateDirectory(Path.Combine(ServerData, "files", "alice"));
             File.WriteAllText(Path.Combine(ServerData, "users.txt"), "alice secret\n");
+            File.Delete(Folder + "wceload.log");
             Directory.CreateDirectory(@"\Windows");
             Environment.SetEnvironmentVariable("XMDEVICE_DIR", Folder + "device");
             Environment.SetEnvironmentVariable("WCELOAD_LOG", Folder + "wceload.log");
@@ -65,10 +67,16 @@ namespace NorneRoTests
                     shown.Set();
                 }
             });
+            ui.IsBackground = true;
             ui.Start();
             Assert(shown.WaitOne(30000) && failure == null, "the main menu did not open: " + failure);
             Form = form;
             WaitFor(() => CXMediaTCP.frmMain == Form && Listening(5051) && Listening(5052));
+        }
+
+        public bool Exited
+        {
+            get { return !ui.IsAlive; }
         }
 
         public static bool Listening(int port)
@@ -116,18 +124,18 @@ namespace NorneRoTests
         /// <summary>Clicks the named control of form as a user would; a modal click returns at once.</summary>
         public static void Click(Control form, string name, bool modal = false)
         {
-            Control c = Field<Control>(form, name);
-            MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            object c = Field<object>(form, name);
+            MethodInfo onClick = c.GetType().GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
             Action click = () => onClick.Invoke(c, new object[] { EventArgs.Empty });
             if (modal)
             {
-                c.BeginInvoke(click);
+                form.BeginInvoke(click);
             }
             else
             {
                 try
                 {
-                    c.Invoke(click);
+                    form.Invoke(click);
                 }
                 catch (TargetInvocationException e)
                 {
@@ -139,24 +147,45 @@ namespace NorneRoTests
         public static T OpenForm<T>() where T : Form
         {
             T form = null;
-            WaitFor(() => (form = Application.OpenForms.OfType<T>().LastOrDefault()) != null);
+            WaitFor(() => (form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.IsHandleCreated && f.Visible)) != null);
             return form;
         }
 
         public static void Close(Form form)
         {
             form.Invoke((Action)form.Close);
+            Unwind();
         }
 
-        /// <summary>Waits for a message box, answers it and returns its text.</summary>
-        public static string AnswerMessageBox(DialogResult answer = DialogResult.OK)
+        /// <summary>Waits until the program's thread has left the modal loops of closed dialogs,
+        /// so that the next click does not run inside one of them.</summary>
+        public static void Unwind()
+        {
+            Form main = Application.OpenForms.OfType<global::NorneRo.NorneRo>().Single();
+            WaitFor(() => Ui(main, () => new System.Diagnostics.StackTrace().ToString()
+                .Split(new[] { "Form.ShowDialog (System.Windows.Forms.IWin32Window)" }, StringSplitOptions.None).Length - 1
+                == Application.OpenForms.Cast<Form>().Count(f => !f.InvokeRequired && f.Modal && f.Visible)));
+        }
+
+        private static readonly System.Collections.Generic.HashSet<Form> answered = new System.Collections.Generic.HashSet<Form>();
+
+        /// <summary>Waits for a message box, answers it and returns its text. One shown on the
+        /// program's thread is waited out until its modal loops have unwound.</summary>
+        public string AnswerMessageBox(DialogResult answer = DialogResult.OK)
         {
             Form box = null;
-            WaitFor(() => (box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null);
+            WaitFor(() => (box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm"
+                && f.IsHandleCreated && !answered.Contains(f))) != null);
+            answered.Add(box);
             string text = Field<string>(box, "msgbox_text");
             MethodInfo click = box.GetType().GetMethod(answer == DialogResult.OK ? "OkClick" : answer + "Click",
                 BindingFlags.NonPublic | BindingFlags.Instance);
+            bool onUi = Ui(box, () => Thread.CurrentThread == ui);
             box.Invoke((Action)(() => click.Invoke(box, new object[] { box, EventArgs.Empty })));
+            if (onUi)
+            {
+                Unwind();
+            }
             return text;
         }
 
@@ -165,8 +194,19 @@ namespace NorneRoTests
             if (ui.IsAlive)
             {
                 Click(Form, "btnExit");
-                ui.Join(20000);
+                // Mono can lose the quit message of a form closed after a modal dialog and leave
+                // the thread's loop idle; the program itself has closed by then.
+                WaitFor(() => Form.IsDisposed || Exited);
             }
+        }
+    }
+
+    public class UpdateLast : Xunit.ITestCollectionOrderer
+    {
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(
+            System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections)
+        {
+            return collections.OrderBy(c => c.DisplayName.Contains(nameof(UpdateTests)));
         }
     }
 }

@@ -48,6 +48,10 @@ namespace NorneRoTests
         [Fact]
         public void WebListsARowForEachPageFolder()
         {
+            if (Directory.Exists(Phone.Folder + "Web"))
+            {
+                Directory.Delete(Phone.Folder + "Web", true);
+            }
             Directory.CreateDirectory(Phone.Folder + "Web/news");
             File.WriteAllText(Phone.Folder + "Web/news/page.xml", "<root><title>Today</title><body>Rain</body></root>");
             Directory.CreateDirectory(Phone.Folder + "Web/nopage");
@@ -82,9 +86,9 @@ namespace NorneRoTests
                 using (Phone phone = new Phone())
                 {
                     // once at the start, once from the button
-                    Assert.Equal(global::NorneRo.Properties.Resources.XMUnConnectWiFi, Phone.AnswerMessageBox());
+                    Assert.Equal(global::NorneRo.Properties.Resources.XMUnConnectWiFi, phone.AnswerMessageBox());
                     Phone.Click(phone.Form, "btnLANFile", modal: true);
-                    Assert.Equal(global::NorneRo.Properties.Resources.XMUnConnectWiFi, Phone.AnswerMessageBox());
+                    Assert.Equal(global::NorneRo.Properties.Resources.XMUnConnectWiFi, phone.AnswerMessageBox());
                 }
             }
             finally
