@@ -191,7 +191,7 @@ namespace NorneRoTests
 
         public void Dispose()
         {
-            if (ui.IsAlive)
+            if (ui.IsAlive && !Form.IsDisposed)
             {
                 Click(Form, "btnExit");
                 // Mono can lose the quit message of a form closed after a modal dialog and leave
