@@ -252,7 +252,6 @@ namespace NorneRo
 				XmlNode body = doc.SelectSingleNode("msg/body");
 				string strIn = XMField(body, "in");
 				string strTmp = XMField(body, "folder");
-				string strDest = XMField(body, "dest");
 				ArrayList al;
 				switch (int.Parse(strId))
 				{
@@ -270,6 +269,7 @@ namespace NorneRo
 						break;
 					case 6:
 						strTmp = XMField(body, "src");
+						string strDest = XMField(body, "dest");
 						nRet = CXMFileManager.XMWinMobileRename(ref strTmp, ref strDest);
 						strOut = strDest;
 						break;
