@@ -69,7 +69,7 @@ namespace NorneRoTests
 
                 Login(phone, "alice", "secret", remember: false);
                 FrmOfflineFiles files = Phone.OpenForm<FrmOfflineFiles>();
-                Assert.Contains("hello.txt", Titles(files));
+                Phone.WaitFor(() => Titles(files).Contains("hello.txt"));
                 Assert.Equal("alice", Saved("name"));
                 Assert.Equal("", Saved("password"));
                 Phone.Close(files);
@@ -141,7 +141,7 @@ namespace NorneRoTests
             {
                 Login(phone, "alice", "secret");
                 FrmOfflineFiles files = Phone.OpenForm<FrmOfflineFiles>();
-                Assert.NotEmpty(Titles(files));
+                Phone.WaitFor(() => Titles(files).Length > 0);
                 Phone.Click(files, "menuDelete");
                 Assert.Empty(Titles(files));
                 Assert.Empty(Directory.GetFiles(Queue));

@@ -14,7 +14,7 @@ using Servers;
 namespace NorneRoTests
 {
     /// <summary>
-    /// Starts the program as Program.Main does, on a thread of its own, and drives its forms.
+    /// Opens the program's main form, as Program.Main does, and drives its forms.
     /// The first use points the program's servers and device at this machine.
     /// </summary>
     sealed class Phone : IDisposable
@@ -45,36 +45,62 @@ namespace NorneRoTests
             new Server(8090, ServerData).Start();
         }
 
+        /// <summary>The one thread that runs the program's forms, so that Mono's Windows Forms
+        /// never has two message loops waiting on the display at once.</summary>
+        private static Thread ui;
+        private static Control host;
+
         public readonly global::NorneRo.NorneRo Form;
-        private readonly Thread ui;
 
         public Phone()
         {
+            if (ui == null)
+            {
+                Exception broken = null;
+                ManualResetEvent ready = new ManualResetEvent(false);
+                ui = new Thread(() =>
+                {
+                    try
+                    {
+                        host = new Control();
+                        host.Handle.ToString();
+                    }
+                    catch (Exception e)
+                    {
+                        broken = e;
+                    }
+                    ready.Set();
+                    Application.Run();
+                });
+                ui.IsBackground = true;
+                ui.Start();
+                ready.WaitOne();
+                Assert(broken == null, "Windows Forms did not start: " + broken);
+            }
             ManualResetEvent shown = new ManualResetEvent(false);
             global::NorneRo.NorneRo form = null;
             Exception failure = null;
-            ui = new Thread(() =>
+            host.BeginInvoke((Action)(() =>
             {
+                // Not on Load: Mono raises it while the handle is being created, before the form
+                // knows its thread, and a listener calling the form then would not Invoke.
                 try
                 {
                     form = new global::NorneRo.NorneRo();
-                    form.Load += (s, e) => shown.Set();
-                    Application.Run(form);
+                    form.Show();
                 }
                 catch (Exception e)
                 {
                     failure = e;
-                    shown.Set();
                 }
-            });
-            ui.IsBackground = true;
-            ui.Start();
+                shown.Set();
+            }));
             Assert(shown.WaitOne(30000) && failure == null, "the main menu did not open: " + failure);
             Form = form;
             WaitFor(() => CXMediaTCP.frmMain == Form && Listening(5051) && Listening(5052));
         }
 
-        public bool Exited
+        public static bool Exited
         {
             get { return !ui.IsAlive; }
         }
@@ -144,10 +170,25 @@ namespace NorneRoTests
             }
         }
 
+        /// <summary>The open forms; the program's threads may change the list while it is read.</summary>
+        public static Form[] OpenForms()
+        {
+            while (true)
+            {
+                try
+                {
+                    return Application.OpenForms.Cast<Form>().ToArray();
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+        }
+
         public static T OpenForm<T>() where T : Form
         {
             T form = null;
-            WaitFor(() => (form = Application.OpenForms.OfType<T>().LastOrDefault(f => f.IsHandleCreated && f.Visible)) != null);
+            WaitFor(() => (form = OpenForms().OfType<T>().LastOrDefault(f => f.IsHandleCreated && f.Visible)) != null);
             return form;
         }
 
@@ -161,10 +202,9 @@ namespace NorneRoTests
         /// so that the next click does not run inside one of them.</summary>
         public static void Unwind()
         {
-            Form main = Application.OpenForms.OfType<global::NorneRo.NorneRo>().Single();
-            WaitFor(() => Ui(main, () => new System.Diagnostics.StackTrace().ToString()
+            WaitFor(() => Ui(host, () => new System.Diagnostics.StackTrace().ToString()
                 .Split(new[] { "Form.ShowDialog (System.Windows.Forms.IWin32Window)" }, StringSplitOptions.None).Length - 1
-                == Application.OpenForms.Cast<Form>().Count(f => !f.InvokeRequired && f.Modal && f.Visible)));
+                == OpenForms().Count(f => !f.InvokeRequired && f.Modal && f.Visible)));
         }
 
         private static readonly System.Collections.Generic.HashSet<Form> answered = new System.Collections.Generic.HashSet<Form>();
@@ -174,7 +214,7 @@ namespace NorneRoTests
         public string AnswerMessageBox(DialogResult answer = DialogResult.OK)
         {
             Form box = null;
-            WaitFor(() => (box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == "MessageBoxForm"
+            WaitFor(() => (box = OpenForms().LastOrDefault(f => f.GetType().Name == "MessageBoxForm"
                 && f.IsHandleCreated && !answered.Contains(f))) != null);
             answered.Add(box);
             string text = Field<string>(box, "msgbox_text");
@@ -194,10 +234,11 @@ namespace NorneRoTests
             if (ui.IsAlive && !Form.IsDisposed)
             {
                 Click(Form, "btnExit");
-                // Mono can lose the quit message of a form closed after a modal dialog and leave
-                // the thread's loop idle; the program itself has closed by then.
                 WaitFor(() => Form.IsDisposed || Exited);
             }
+            // The next start binds the same ports: wait until the closed program's listeners have
+            // let them go.
+            WaitFor(() => !Listening(5051) && !Listening(5052));
         }
     }
 

@@ -25,7 +25,7 @@ namespace NorneRoTests
                 using (new Phone())
                 {
                     Thread.Sleep(2000);
-                    Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "MessageBoxForm");
+                    Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
                 }
 
                 File.WriteAllText(Path.Combine(update, "version.txt"), "1.1");
@@ -33,14 +33,14 @@ namespace NorneRoTests
                 using (new Phone())
                 {
                     Thread.Sleep(2000);
-                    Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "MessageBoxForm");
+                    Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
                 }
 
                 CXMUserInfo.WriteUpdateInfo(true);
                 using (Phone phone = new Phone())
                 {
                     Assert.Equal(global::NorneRo.Properties.Resources.XMUpdateMsg, phone.AnswerMessageBox(DialogResult.Yes));
-                    Phone.WaitFor(() => phone.Exited);
+                    Phone.WaitFor(() => Phone.Exited);
                 }
                 Assert.Equal("package", File.ReadAllText(Phone.Folder + "update/NorneRo.cab"));
                 Assert.Contains(Phone.Folder + "update\\NorneRo.cab", File.ReadAllText(Phone.Folder + "wceload.log"));
