@@ -93,8 +93,15 @@ namespace Servers
                 byte[] head = Encoding.ASCII.GetBytes(string.Format(
                     "HTTP/1.1 {0} {1}\r\nContent-Length: {2}\r\nContent-Type: text/plain; charset=utf-8\r\nConnection: close\r\n\r\n",
                     status, status == 200 ? "OK" : "Not Found", body.Length));
-                stream.Write(head, 0, head.Length);
-                stream.Write(body, 0, body.Length);
+                try
+                {
+                    stream.Write(head, 0, head.Length);
+                    stream.Write(body, 0, body.Length);
+                }
+                catch (IOException)
+                {
+                    // The client closed the connection before the answer was through (a cancelled download).
+                }
             }
         }
 
