@@ -16,4 +16,4 @@ server=$!
 trap 'kill $server' EXIT
 cd src/bin/Debug/net48
 PATH="$top/stubs/host:$PATH" MONO_IOMAP=all http_proxy=http://127.0.0.1:8089 \
-  xvfb-run -a -s "-screen 0 240x320x24" mono NorneRo.exe
+  xvfb-run -a -s "-screen 0 240x320x24 -noreset" mono NorneRo.exe
