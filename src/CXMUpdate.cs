@@ -29,7 +29,8 @@ namespace NorneRo
                 strNewVer = after[0];
                 strUrl = after[1];
             }
-            if (verStr.Equals(strNewVer))
+            // A reply without the separator (an error page, a cut-off file) names no version.
+            if (strNewVer.Length == 0 || verStr.Equals(strNewVer))
             {
                 return;
             }
@@ -51,6 +52,11 @@ namespace NorneRo
                     Directory.CreateDirectory(strSrc);
                 }
                 strSrc += strFile;
+                // A failed or cancelled download leaves no package to install.
+                if (!File.Exists(strSrc))
+                {
+                    return;
+                }
                 string strUpdatePath = strSavePath + "update\\";
 
                 if (!Directory.Exists(strUpdatePath))
@@ -59,6 +65,8 @@ namespace NorneRo
                 }
                 strUpdatePath += strFile;
                 //cab ,upgrade cmd use cab
+                // The package of an earlier update gives way to the new one.
+                File.Delete(strUpdatePath);
                 File.Move(strSrc, strUpdatePath);
                 Process.Start("wceload.exe", "\"" + strUpdatePath + "\"");
                 // Application.Exit ends the message loop of the thread that calls it, so it runs on

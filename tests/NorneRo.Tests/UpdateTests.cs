@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using NorneRo;
@@ -37,6 +40,25 @@ namespace NorneRoTests
                 }
 
                 CXMUserInfo.WriteUpdateInfo(true);
+                // An error page instead of the version line asks nothing.
+                IWebProxy proxy = WebRequest.DefaultWebProxy;
+                WebRequest.DefaultWebProxy = Answering("HTTP/1.1 200 OK\r\nContent-Length: 17\r\nConnection: close\r\n\r\n<html>busy</html>");
+                try
+                {
+                    using (new Phone())
+                    {
+                        Thread.Sleep(2000);
+                        Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
+                    }
+                }
+                finally
+                {
+                    WebRequest.DefaultWebProxy = proxy;
+                }
+
+                // The package of an earlier update is replaced.
+                Directory.CreateDirectory(Phone.Folder + "update");
+                File.WriteAllText(Phone.Folder + "update/NorneRo.cab", "old package");
                 using (Phone phone = new Phone())
                 {
                     Assert.Equal(global::NorneRo.Properties.Resources.XMUpdateMsg, phone.AnswerMessageBox(DialogResult.Yes));
@@ -49,6 +71,29 @@ namespace NorneRoTests
             {
                 Directory.Delete(update, true);
             }
+        }
+
+        /// <summary>A proxy that answers every request with the same raw HTTP answer.</summary>
+        private static IWebProxy Answering(string answer)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        StreamReader reader = new StreamReader(client.GetStream());
+                        while (!string.IsNullOrEmpty(reader.ReadLine()))
+                        {
+                        }
+                        byte[] bytes = Encoding.ASCII.GetBytes(answer);
+                        client.GetStream().Write(bytes, 0, bytes.Length);
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
         }
     }
 }
