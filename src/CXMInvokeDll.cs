@@ -609,8 +609,8 @@ namespace NorneRo
             int cbOutput = 0;
             IntPtr pOutBuffer = new IntPtr();
 
-            // The buffer is one byte longer than the copied data, with the extra byte at offset
-            // cbInput.
+            // The buffer is one byte longer than the copied data: the extra byte at offset
+            // cbInput ends the name with a zero.
             pInput = Marshal.AllocHGlobal(cbInput + 1);
             // -3036 is returned when the allocation yields a null pointer. On .NET Framework,
             // AllocHGlobal normally throws OutOfMemoryException instead, so this branch may never
@@ -619,6 +619,7 @@ namespace NorneRo
                 return -3036;
 
             Marshal.Copy(bufferSrc, 0, pInput, cbInput); 
+            Marshal.WriteByte(pInput, cbInput, 0);
 
             // cbInput is the ASCII byte count without any terminator. For "app.exe" that is 7,
             // while the buffer holds 8 bytes.

@@ -54,6 +54,10 @@ namespace NorneRo
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                m_timer.Dispose();
+            }
             base.Dispose(disposing);
         }
 
