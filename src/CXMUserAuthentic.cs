@@ -51,7 +51,15 @@ namespace NorneRo
             {
                 Stream stream = webResponse.GetResponseStream();
                 XmlDocument xmldoc = new XmlDocument();
-                xmldoc.Load(stream);
+                try
+                {
+                    xmldoc.Load(stream);
+                }
+                catch (XmlException)
+                {
+                    webResponse.Close();
+                    return bRet;
+                }
 
                 XmlNode xmlNode = xmldoc.SelectSingleNode("vipApi/result");
                 if ((null != xmlNode) && (xmlNode.InnerText.CompareTo("true") == 0))
@@ -97,6 +105,10 @@ namespace NorneRo
             catch(WebException webEx)
             {
                 webResponse = (HttpWebResponse)webEx.Response;
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
                 return strRet;
             }
 
@@ -133,6 +145,10 @@ namespace NorneRo
             catch (WebException webEx)
             {
                 webResponse = (HttpWebResponse)webEx.Response;
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
                 return bRet;
             }
 
@@ -146,7 +162,7 @@ namespace NorneRo
                 if (nRead > 0)
                 {
                     string strTmp = Encoding.UTF8.GetString(b, 0, nRead);
-                    if (strTmp.CompareTo("true") > -1)
+                    if (strTmp.StartsWith("true"))
                     {
                         bRet = true;
                     }
@@ -177,6 +193,10 @@ namespace NorneRo
             catch (WebException webEx)
             {
                 webResponse = (HttpWebResponse)webEx.Response;
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
                 return strRet;
             }
 

@@ -262,6 +262,10 @@ namespace NorneRo
                 sPath += @"\";
                 sPath += @"user";
                 sPath += @"\";
+                if (!Directory.Exists(sPath))
+                {
+                    Directory.CreateDirectory(sPath);
+                }
 
                 sPath += @"update.xml";
                 XmlDocument userDoc = new XmlDocument();

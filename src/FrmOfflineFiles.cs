@@ -263,10 +263,14 @@ namespace NorneRo
 					lvFiles.Clear();
 					listItems.Clear();
 				}
+				else
+				{
+					MessageBox.Show("failed to cancel all offline files");
+				}
 			}
 			else
 			{
-				// Shown only when the stored user info cannot be read.
+				// Shown when the stored user info cannot be read.
 				MessageBox.Show("failed to cancel all offline files");
 			}
 		}

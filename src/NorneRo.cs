@@ -335,6 +335,10 @@ namespace NorneRo
             //启动线程监听连接主机的传来的信息
             tcpthread =new Thread (new ThreadStart(xTcp.XMTCPListen));            
             fileThread = new Thread(new ThreadStart(xFileTcp.XMTCPListen));//用于文件传输
+            // Background threads, so a form closed before they start does not keep the process.
+            udpthread.IsBackground = true;
+            tcpthread.IsBackground = true;
+            fileThread.IsBackground = true;
             //公共事件，进度栏修改
             xTcp.OnXMSetProgress+=new CXMediaTCP.DXMSetProgress (XMProgressCall);
             // The handlers are attached before the threads start, so progress raised by the
