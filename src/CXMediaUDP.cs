@@ -101,7 +101,11 @@ namespace NorneRo
                             if(strMsg.Length>2)
                             {
                                 //取客户端的端口号
-                                int nClientPort=int.Parse(strMsg[1]);
+                                int nClientPort;
+                                if(!int.TryParse(strMsg[1], out nClientPort))
+                                {
+                                    continue;
+                                }
                                 string strClientMsg=strMsg[2];
 
                                 //组合服务器的向外UDP头消息
@@ -152,11 +156,14 @@ namespace NorneRo
         /// <param name="strMsg">发送的字符串信息</param>
         public static void XMUDPSend(int nPort,string strMsg)
         {
+            Socket socket = null;
             try
             {
                 IPEndPoint remoteEP = new IPEndPoint(IPAddress.Broadcast, nPort);
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                byte[] msg = Encoding.ASCII.GetBytes(strMsg);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, true);
+                // The same code page the listener decodes with, so names keep their characters.
+                byte[] msg = Encoding.Default.GetBytes(strMsg);
                 socket.SendTo(msg, msg.Length, SocketFlags.None, remoteEP);
                 socket.Shutdown(SocketShutdown.Both);
                 socket.Close();
@@ -165,6 +172,13 @@ namespace NorneRo
             catch
             {
             
+            }
+            finally
+            {
+                if (socket != null)
+                {
+                    socket.Close();
+                }
             }
         }
 

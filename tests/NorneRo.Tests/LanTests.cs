@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using NorneRo;
@@ -17,6 +19,12 @@ namespace NorneRoTests
         {
             using (new Phone())
             {
+                // A hello whose port is not a number is passed over; the next one is answered.
+                using (UdpClient udp = new UdpClient())
+                {
+                    byte[] msg = Encoding.ASCII.GetBytes("alnetia6618|pc|hi");
+                    udp.Send(msg, msg.Length, PCLink.Phone, 5050);
+                }
                 string answer = PCLink.Hello(6001, "hi");
                 Assert.StartsWith("0<id>1</id><body><username>", answer);
                 Assert.Contains("<key>hi|phonew|Stand-in Device|", answer);
