@@ -61,18 +61,21 @@ namespace NorneRo
         public void XMSendFile(int nFileIndex, int nFileTotal, string strIP,
             int nPort, string strFileFullPath, string strDesiredFile, int nCallbackTime)
         {
+            Socket s = null;
+            FileStream fs = null;
             try
             {
                 IPAddress ip = IPAddress.Parse(strIP);
                 IPEndPoint ipe = new IPEndPoint(ip, nPort);
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(ipe);
 
                 // Collapses doubled backslashes to single ones so paths built by joining pieces
-                // still open, for example "C:\\a\\\\b.mp3" becomes "C:\\a\\b.mp3".
-                strFileFullPath = strFileFullPath.Replace( "\\\\","\\");
+                // still open, for example "C:\\a\\\\b.mp3" becomes "C:\\a\\b.mp3". The first
+                // character is kept apart, so a share path keeps its leading pair.
+                strFileFullPath = strFileFullPath.Substring(0, 1) + strFileFullPath.Substring(1).Replace( "\\\\","\\");
 
-                FileStream fs = new FileStream(strFileFullPath, FileMode.Open, FileAccess.Read);
+                fs = new FileStream(strFileFullPath, FileMode.Open, FileAccess.Read);
 
                 if (fs != null)
                 {
@@ -98,12 +101,15 @@ namespace NorneRo
                     int nLen = 0;
                     byte[] arrFileByte = new byte[10240];
                     int nTimeStart = Environment.TickCount;
-                    // The loop stops once the bytes sent reach the length announced in the header.
-                    // If the file shrinks while it is being read, Read returns 0 and the loop
-                    // never ends.
+                    // The loop stops once the bytes sent reach the length announced in the header,
+                    // or when Read returns 0 because the file shrank while it was being read.
                     while (nLenTotal < nFileLen)
                     {
                         nLen = fs.Read(arrFileByte, 0, 10240);
+                        if (nLen <= 0)
+                        {
+                            break;
+                        }
 
                         // Socket.Send on a blocking socket can return fewer bytes than asked for,
                         // and only the returned count is added to the running total below.
@@ -133,6 +139,17 @@ namespace NorneRo
             catch (Exception e)
             {
                 // "当断开本设备连接，或者WIFI连接中断时，会提示'连接到"xxx"的尝试失败，因为目标计算机积极拒绝'"
+            }
+            finally
+            {
+                if (fs != null)
+                {
+                    fs.Close();
+                }
+                if (s != null)
+                {
+                    s.Close();
+                }
             }
         }
 
@@ -371,7 +388,7 @@ namespace NorneRo
             }
 
             // ContentLength is -1 when the server sends no length, and the percentage below then
-            // comes out negative.
+            // stays at 0.
             long nFileLen = httpWebRes.ContentLength;
             Stream httpStream = httpWebRes.GetResponseStream();
             if (httpStream == null)
@@ -417,7 +434,16 @@ namespace NorneRo
                 }
                 //循环读取Http响应回来的数据
 
-                nLen = httpStream.Read(bytes, 0, bytes.Length);
+                try
+                {
+                    nLen = httpStream.Read(bytes, 0, bytes.Length);
+                }
+                catch
+                {
+                    // A failed read (a dropped connection, a timeout) ends the download as a
+                    // cancel does.
+                    nLen = -1;
+                }
                 if (nLen > 0)
                 {
                     try
@@ -448,7 +474,7 @@ namespace NorneRo
                                 // 51200*100/102400 = 50. Speed is bytes since the last report
                                 // times 1000 over the elapsed ms, for example 20480 bytes in 1000
                                 // ms gives 20480 per second.
-                                string str = string.Format(global::NorneRo.Properties.Resources.ResourceManager.GetString("XMProgressTextFMT"), this.strFileName, nLenTotal*100/nFileLen,
+                                string str = string.Format(global::NorneRo.Properties.Resources.ResourceManager.GetString("XMProgressTextFMT"), this.strFileName, nFileLen > 0 ? nLenTotal*100/nFileLen : 0,
                                     CXMediaTCP.XMFileSize2String((nLenTotal - nLenTmp) * 1000 / nTimeSpan), this.iIndex, this.iTotalNum);
 
                                 nLenTmp = nLenTotal;
@@ -467,6 +493,7 @@ namespace NorneRo
                     }
                     catch
                     {
+                        nLen = -1;
                         break;
                     }
                 }
@@ -477,9 +504,10 @@ namespace NorneRo
             {
                 httpR.Close();
 
-                // On cancel the partial file is deleted and the progress window is cleared, so no
+                // On cancel, a failed read or write, or a connection that ends before the announced
+                // length, the partial file is deleted and the progress window is cleared, so no
                 // partial file is left in Tmp.
-                if (CXMediaTCP.frmMain.IsXMCanceledProgress())
+                if (nLen < 0 || nLenTotal < nFileLen || CXMediaTCP.frmMain.IsXMCanceledProgress())
                 {//是否想取消该进度条
                     File.Delete(strFileFullPath);
 

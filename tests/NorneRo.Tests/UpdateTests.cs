@@ -42,7 +42,10 @@ namespace NorneRoTests
                 CXMUserInfo.WriteUpdateInfo(true);
                 // An error page instead of the version line asks nothing.
                 IWebProxy proxy = WebRequest.DefaultWebProxy;
-                WebRequest.DefaultWebProxy = Answering("HTTP/1.1 200 OK\r\nContent-Length: 17\r\nConnection: close\r\n\r\n<html>busy</html>");
+                TcpListener answering = Answering("HTTP/1.1 200 OK\r\nContent-Length: 17\r\n\r\n<html>busy</html>",
+                    "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab",
+                    "HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\npart");
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)answering.LocalEndpoint).Port);
                 try
                 {
                     using (new Phone())
@@ -50,10 +53,20 @@ namespace NorneRoTests
                         Thread.Sleep(2000);
                         Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
                     }
+
+                    // A package whose connection drops half way is not installed.
+                    using (Phone phone = new Phone())
+                    {
+                        Assert.Equal(global::NorneRo.Properties.Resources.XMUpdateMsg, phone.AnswerMessageBox(DialogResult.Yes));
+                        Thread.Sleep(2000);
+                        Assert.False(Phone.Exited);
+                        Assert.False(File.Exists(Phone.Folder + "wceload.log"));
+                    }
                 }
                 finally
                 {
                     WebRequest.DefaultWebProxy = proxy;
+                    answering.Stop();
                 }
 
                 // The package of an earlier update is replaced.
@@ -73,27 +86,34 @@ namespace NorneRoTests
             }
         }
 
-        /// <summary>A proxy that answers every request with the same raw HTTP answer.</summary>
-        private static IWebProxy Answering(string answer)
+        /// <summary>A proxy that answers the requests with the raw HTTP answers in turn, each on a
+        /// connection that it closes then, until it is stopped.</summary>
+        private static TcpListener Answering(params string[] answers)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(() =>
             {
-                while (true)
+                try
                 {
-                    using (TcpClient client = listener.AcceptTcpClient())
+                    foreach (string answer in answers)
                     {
-                        StreamReader reader = new StreamReader(client.GetStream());
-                        while (!string.IsNullOrEmpty(reader.ReadLine()))
+                        using (TcpClient client = listener.AcceptTcpClient())
                         {
+                            StreamReader reader = new StreamReader(client.GetStream());
+                            while (!string.IsNullOrEmpty(reader.ReadLine()))
+                            {
+                            }
+                            byte[] bytes = Encoding.ASCII.GetBytes(answer);
+                            client.GetStream().Write(bytes, 0, bytes.Length);
                         }
-                        byte[] bytes = Encoding.ASCII.GetBytes(answer);
-                        client.GetStream().Write(bytes, 0, bytes.Length);
                     }
                 }
+                catch (SocketException)
+                {
+                }
             }) { IsBackground = true }.Start();
-            return new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            return listener;
         }
     }
 }
