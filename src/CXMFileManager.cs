@@ -141,7 +141,10 @@ namespace NorneRo
                 {
                     foreach(string folder in folders)
                     {
-                        XMGetFolderInfo(folder, bFolder, bFile, bRecursive, ref elemFolder);
+                        if (0 != XMGetFolderInfo(folder, bFolder, bFile, bRecursive, ref elemFolder))
+                        {
+                            iRet = -1;
+                        }
                     }
                 }
                 else
@@ -223,7 +226,10 @@ namespace NorneRo
 
                             if (Directory.Exists(strFolder))
                             {
-                                XMGetFolderInfo(strFolder, bFolder, bFile, bRecursive, ref elementRoot);
+                                if (0 != XMGetFolderInfo(strFolder, bFolder, bFile, bRecursive, ref elementRoot))
+                                {
+                                    iRet = -1;
+                                }
                             }
                             else
                             {
@@ -336,6 +342,10 @@ namespace NorneRo
             else if(File.Exists(strSrc))
             {
                 File.Move(strSrc, strDest);
+            }
+            else
+            {
+                iRet = -6014;
             }
 
             return iRet;

@@ -23,10 +23,12 @@ namespace NorneRo
             // found at the archive's top level. It returns empty both on failure (after showing
             // the error) and when the archive holds no top-level file.
             String rootFile="";//在压缩文件中最上层的文件名称
+            ZipInputStream s = null;
+            FileStream streamWriter = null;
             try
             {
                 //读取压缩文件(zip文件)准备解压缩
-                ZipInputStream s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
+                s = new ZipInputStream(File.OpenRead(TargetFile.Trim()));
                 ZipEntry theEntry;
                 string path = fileDir;//解压出来的文件保存的路径
 
@@ -84,7 +86,7 @@ namespace NorneRo
                     if (fileName != String.Empty)
                     {
                         // File.Create overwrites an existing file with the same name.
-                        FileStream streamWriter = File.Create(path + "\\" + fileName);//创建文件
+                        streamWriter = File.Create(path + "\\" + fileName);//创建文件
 
                         int size = 2048;
                         byte[] data = new byte[2048];
@@ -109,6 +111,14 @@ namespace NorneRo
             }
             catch (Exception ex)
             {
+                if (streamWriter != null)
+                {
+                    streamWriter.Close();
+                }
+                if (s != null)
+                {
+                    s.Close();
+                }
                 MessageBox .Show (ex.Message );
                 return string.Empty ;
             }
