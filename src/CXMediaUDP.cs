@@ -102,7 +102,11 @@ namespace NorneRo
                             {
                                 //取客户端的端口号
                                 int nClientPort;
-                                if(!int.TryParse(strMsg[1], out nClientPort))
+                                try
+                                {
+                                    nClientPort=int.Parse(strMsg[1]);
+                                }
+                                catch
                                 {
                                     continue;
                                 }
