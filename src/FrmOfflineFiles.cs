@@ -254,23 +254,17 @@ namespace NorneRo
 			String strUser;
 			String strPassword;
 
-			if (CXMUserInfo.ReadUserInfo(out strUser, out strPassword))
+			if (CXMUserInfo.ReadUserInfo(out strUser, out strPassword) && CXMUserAuthentic.XMCancelFilesFromServer(strUser))
 			{
-				if (CXMUserAuthentic.XMCancelFilesFromServer(strUser))
-				{
-					// ListView.Clear also removes the columns, so CreateHeaders must run again
-					// before repainting.
-					lvFiles.Clear();
-					listItems.Clear();
-				}
-				else
-				{
-					MessageBox.Show("failed to cancel all offline files");
-				}
+				// ListView.Clear also removes the columns, so CreateHeaders must run again
+				// before repainting.
+				lvFiles.Clear();
+				listItems.Clear();
 			}
 			else
 			{
-				// Shown when the stored user info cannot be read.
+				// Shown when the stored user info cannot be read or the server does not confirm
+				// the cancel.
 				MessageBox.Show("failed to cancel all offline files");
 			}
 		}
