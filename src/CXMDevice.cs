@@ -62,19 +62,30 @@ namespace NorneRo
         public static string XMGetDeviceManufacture()
         {
             string str = string.Empty;
+            Tapi t = null;
+            Line l = null;
 
             try
             {
-                Tapi t = new Tapi();
+                t = new Tapi();
                 t.Initialize();
 
-                Line l = t.CreateLine(0, LINEMEDIAMODE.INTERACTIVEVOICE, LINECALLPRIVILEGE.MONITOR);
+                l = t.CreateLine(0, LINEMEDIAMODE.INTERACTIVEVOICE, LINECALLPRIVILEGE.MONITOR);
                 CXMDevice dev = new CXMDevice();
                 GeneralInfo dct = dev.XMGetDeviceGeneralInfo(l);
-                l.Dispose();
-                t.Shutdown();
             }
             catch { str = ""; }
+            finally
+            {
+                if (l != null)
+                {
+                    l.Dispose();
+                }
+                if (t != null)
+                {
+                    t.Shutdown();
+                }
+            }
             return str;
         }
 
