@@ -42,6 +42,14 @@ namespace NorneRo
             {
                 webResponse = (HttpWebResponse)webRequest.GetResponse();
             }
+            catch (WebException webEx)
+            {
+                if (webEx.Response != null)
+                {
+                    webEx.Response.Close();
+                }
+                return bRet;
+            }
             catch
             {
                 return bRet;

@@ -112,8 +112,12 @@ namespace NorneRo
                         }
 
                         // Socket.Send on a blocking socket can return fewer bytes than asked for,
-                        // and only the returned count is added to the running total below.
-                        int nSend = s.Send(arrFileByte, 0, nLen, SocketFlags.None);
+                        // so the rest of the chunk is sent before the next read.
+                        int nSend = 0;
+                        while (nSend < nLen)
+                        {
+                            nSend += s.Send(arrFileByte, nSend, nLen - nSend, SocketFlags.None);
+                        }
 
                         int nTimeCurr = Environment.TickCount;
                         int nTimeSpan = nTimeCurr - nTimeStart;
@@ -384,6 +388,10 @@ namespace NorneRo
             }
             catch (Exception e)
             {
+                if (e is WebException && ((WebException)e).Response != null)
+                {
+                    ((WebException)e).Response.Close();
+                }
                 MessageBox.Show(global::NorneRo.Properties.Resources.ResourceManager.GetString("XMNoWebResponse")); return;
             }
 
@@ -650,14 +658,15 @@ namespace NorneRo
 
                         strFileFullPathTmp = CXMediaTCP.XMNameFileUniquely(strFileFullPathTmp);
 
-                        // Plain files move from Tmp to their category folder. Any failure here is
-                        // swallowed and leaves the file in Tmp.
+                        // Plain files move from Tmp to their category folder. A failure here is
+                        // shown and leaves the file in Tmp.
                         File.Move(strFileFullPath, strFileFullPathTmp);
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
 
         }        
