@@ -44,7 +44,9 @@ namespace NorneRoTests
                 IWebProxy proxy = WebRequest.DefaultWebProxy;
                 TcpListener answering = Answering("HTTP/1.1 200 OK\r\nContent-Length: 17\r\n\r\n<html>busy</html>",
                     "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab",
-                    "HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\npart");
+                    "HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\npart",
+                    "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab",
+                    "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n4\r\npart\r\n400\r\nhalf");
                 WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)answering.LocalEndpoint).Port);
                 try
                 {
@@ -54,13 +56,17 @@ namespace NorneRoTests
                         Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
                     }
 
-                    // A package whose connection drops half way is not installed.
-                    using (Phone phone = new Phone())
+                    // A package whose connection drops half way, with a length or in chunks, is not installed.
+                    for (int i = 0; i < 2; i++)
                     {
-                        Assert.Equal(global::NorneRo.Properties.Resources.XMUpdateMsg, phone.AnswerMessageBox(DialogResult.Yes));
-                        Thread.Sleep(2000);
-                        Assert.False(Phone.Exited);
-                        Assert.False(File.Exists(Phone.Folder + "wceload.log"));
+                        using (Phone phone = new Phone())
+                        {
+                            Assert.Equal(global::NorneRo.Properties.Resources.XMUpdateMsg, phone.AnswerMessageBox(DialogResult.Yes));
+                            Thread.Sleep(2000);
+                            Assert.False(Phone.Exited);
+                            Assert.False(File.Exists(Phone.Folder + "wceload.log"));
+                            Assert.False(File.Exists(Phone.Folder + "Tmp/NorneRo.cab"));
+                        }
                     }
                 }
                 finally
