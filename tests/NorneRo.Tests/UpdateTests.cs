@@ -42,11 +42,10 @@ namespace NorneRoTests
                 CXMUserInfo.WriteUpdateInfo(true);
                 // An error page instead of the version line asks nothing.
                 IWebProxy proxy = WebRequest.DefaultWebProxy;
+                string newer = "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab";
                 TcpListener answering = Answering("HTTP/1.1 200 OK\r\nContent-Length: 17\r\n\r\n<html>busy</html>",
-                    "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab",
-                    "HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\npart",
-                    "HTTP/1.1 200 OK\r\nContent-Length: 52\r\n\r\n1.1|http://update.example/wapsoft/update/NorneRo.cab",
-                    "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n4\r\npart\r\n400\r\nhalf");
+                    newer, "HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\npart",
+                    newer, "HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n4\r\npart\r\n400\r\nhalf");
                 WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)answering.LocalEndpoint).Port);
                 try
                 {
@@ -56,7 +55,8 @@ namespace NorneRoTests
                         Assert.DoesNotContain(Phone.OpenForms(), f => f.GetType().Name == "MessageBoxForm");
                     }
 
-                    // A package whose connection drops half way, with a length or in chunks, is not installed.
+                    // A package whose connection drops half way, with a length or in chunks, is not
+                    // installed.
                     for (int i = 0; i < 2; i++)
                     {
                         using (Phone phone = new Phone())
