@@ -138,7 +138,7 @@ namespace NorneRo
 
                                 //构造回应的消息头
                                 string strRespondMsg = string.Format("0<id>1</id><body><username>{0}</username><key>{1}</key><softversion>{2}</softversion></body>",
-                                        SecurityElement.Escape(strLocalName), SecurityElement.Escape(strClientMsg), "10151");
+                                        SecurityElement.Escape(strLocalName), SecurityElement.Escape(strClientMsg), CXMDefs.XMVersion);
                                 
                                 //将消息发送
                                 CXMediaTCP.XMSendMsg(((IPEndPoint)ep).Address.ToString(), strRespondMsg, nClientPort);

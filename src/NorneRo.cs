@@ -325,11 +325,9 @@ namespace NorneRo
         private void Inintialize(object obj)
         {
             //创建UDP监听
-            xUdp =new CXMediaUDP(5050,5051);
-            // Port 5050 is also the target of every XMUDPSend in this form, so changing it means
-            // changing all of them.
-            xTcp=new CXMediaTCP(5051);
-            xFileTcp = new CXMediaTCP(5052);
+            xUdp =new CXMediaUDP(CXMDefs.nInport,CXMDefs.nOutPort);
+            xTcp=new CXMediaTCP(CXMDefs.nOutPort);
+            xFileTcp = new CXMediaTCP(CXMDefs.nFilePort);
             //执行线程发送广播信息
             udpthread =new Thread(new ThreadStart(xUdp.XMUDPListen ));            
             //启动线程监听连接主机的传来的信息
@@ -359,7 +357,7 @@ namespace NorneRo
 
             //程序启动即扫描查找机器是否可执行电脑无线互传
             String tmpMsg =CXMediaUDP .GetUDPGeneralMsg ();
-            CXMediaUDP.XMUDPSend (5050,tmpMsg);   //发送广播扫描(本机接受到扫描本机程序启动时)
+            CXMediaUDP.XMUDPSend (CXMDefs.nInport,tmpMsg);   //发送广播扫描(本机接受到扫描本机程序启动时)
 
             //自动检查WIFI是否连接
             if (!CXMInvokeDll.XMXMCheckWiFiStatus())
@@ -411,7 +409,7 @@ namespace NorneRo
 
                 //在发送
                 String tmpMsg =CXMediaUDP .GetUDPGeneralMsg ();
-                CXMediaUDP.XMUDPSend (5050,tmpMsg);   //发送广播扫描(本机接受到扫描本机程序启动时)
+                CXMediaUDP.XMUDPSend (CXMDefs.nInport,tmpMsg);   //发送广播扫描(本机接受到扫描本机程序启动时)
 
             }            
         }
@@ -543,7 +541,7 @@ namespace NorneRo
                 // The broadcast goes out first, while the sockets are still open. All steps share
                 // one try, so an exception at any step skips every step after it, including the
                 // thread aborts.
-                CXMediaUDP.XMUDPSend(5050, "alnetia6618|-2");
+                CXMediaUDP.XMUDPSend(CXMDefs.nInport, "alnetia6618|-2");
                 if (xUdp != null) {
                     xUdp.StopXMSocket();
                 }

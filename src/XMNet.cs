@@ -99,13 +99,13 @@ namespace NorneRo
                     //发送文件
                     long nLenTotal = 0;
                     int nLen = 0;
-                    byte[] arrFileByte = new byte[10240];
+                    byte[] arrFileByte = new byte[CXMDefs.nBuffsize];
                     int nTimeStart = Environment.TickCount;
                     // The loop stops once the bytes sent reach the length announced in the header,
                     // or when Read returns 0 because the file shrank while it was being read.
                     while (nLenTotal < nFileLen)
                     {
-                        nLen = fs.Read(arrFileByte, 0, 10240);
+                        nLen = fs.Read(arrFileByte, 0, CXMDefs.nBuffsize);
                         if (nLen <= 0)
                         {
                             break;
