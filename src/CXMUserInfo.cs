@@ -169,29 +169,29 @@ namespace NorneRo
         /// <returns></returns>
         public static String GetFolderByType(FOLDERTYPE nFolderType)
         {
-            // Codes 0 to 9 map to fixed folder names, and any other code returns empty. Type 1 and
-            // unknown suffixes both lead to "Other".
-            switch((int)nFolderType)
+            // Each folder type maps to a fixed folder name, and any other value returns empty.
+            // XMEDIAOTHER and unknown suffixes both lead to "Other".
+            switch(nFolderType)
             {
-                case 0:
+                case FOLDERTYPE.XMEDIAWEB:
                     return "Web";
-                case 4:
+                case FOLDERTYPE.XMEDIAAUDIO:
                     return "Audio";
-                case 2:
+                case FOLDERTYPE.XMEDIABOOK:
                     return "Book";
-                case 3:
+                case FOLDERTYPE.XMEDIAIMAGE:
                     return "Image";
-                case 5:
+                case FOLDERTYPE.XMEDIAVIDEO:
                     return "Video";
-                case 1:
+                case FOLDERTYPE.XMEDIAOTHER:
                     return "Other";
-                case 6:
+                case FOLDERTYPE.XMEDIASOFT:
                     return "Soft";
-                case 9:
+                case FOLDERTYPE.XMEDIATMP:
                     return "Tmp";
-                case 7:
+                case FOLDERTYPE.XMEDIAURL:
                     return "Url";
-                case 8:
+                case FOLDERTYPE.XMEDIAUSER:
                     return "user";
                 default:
                     return "";
