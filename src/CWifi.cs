@@ -81,7 +81,7 @@ namespace NorneRo
             m_hWifi = SetPowerRequirement(deviceName,
                 (int)DevicePowerState.D0,
                  POWER_NAME | POWER_FORCE,           //flags to align with the native code
-                 (IntPtr)0,                         //system state, none required
+                 IntPtr.Zero,                       //system state, none required
                  0);                                //state flags none required
 
             if (m_hWifi == IntPtr.Zero)

@@ -72,7 +72,7 @@ namespace NorneRo
 
                 l = t.CreateLine(0, LINEMEDIAMODE.INTERACTIVEVOICE, LINECALLPRIVILEGE.MONITOR);
                 CXMDevice dev = new CXMDevice();
-                GeneralInfo dct = dev.XMGetDeviceGeneralInfo(l);
+                dev.XMGetDeviceGeneralInfo(l);
             }
             catch { str = ""; }
             finally

@@ -21,13 +21,11 @@ namespace NorneRo
             }
             string strNewVer = string.Empty;
             string strUrl = String.Empty;
-            string[] after = null;
-            char[] a={'|'};
-            after = str.Split(a);
-            if (after.Length >= 2)
+            string[] strParts = str.Split('|');
+            if (strParts.Length >= 2)
             {
-                strNewVer = after[0];
-                strUrl = after[1];
+                strNewVer = strParts[0];
+                strUrl = strParts[1];
             }
             // A reply without the separator (an error page, a cut-off file) names no version.
             if (strNewVer.Length == 0 || verStr.Equals(strNewVer))

@@ -82,7 +82,7 @@ namespace NorneRo
                 xmSocket.Bind(localEP);
 
                 IPEndPoint ipEnd = new IPEndPoint(IPAddress.Broadcast, nPort);
-                EndPoint ep = (EndPoint)ipEnd;
+                EndPoint ep = ipEnd;
                 while (true)
                 {
                     byte[] buffer = new byte[1024];

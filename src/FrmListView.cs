@@ -264,10 +264,10 @@ namespace NorneRo
 		private void lvFileManager_ItemActivate(object sender, System.EventArgs e)
 		{
 			ListView FMBack=(ListView)sender;
-			ListView.SelectedIndexCollection itemIndices = (FMBack).SelectedIndices;
-			for (int i = 0; i < (itemIndices).Count; i++)
+			ListView.SelectedIndexCollection itemIndices = FMBack.SelectedIndices;
+			for (int i = 0; i < itemIndices.Count; i++)
 			{
-				String strFullPath=(string)(FMBack).Items[itemIndices[i]].Tag;  //XMFullPath
+				String strFullPath=(string)FMBack.Items[itemIndices[i]].Tag;  //XMFullPath
 				Process.Start(strFullPath, "");
 			}
 		}

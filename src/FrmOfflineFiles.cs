@@ -217,7 +217,7 @@ namespace NorneRo
 			// e.g. the third of five selected files gets 3 and 5.
 			for (int j = 0; j < lvFiles.Items.Count; j++)
 			{
-				ListViewItem item = lvFiles.Items[j] as ListViewItem;
+				ListViewItem item = lvFiles.Items[j];
 				if (item.Selected) { ++nSelectedCount; }
 			}
 
@@ -226,7 +226,7 @@ namespace NorneRo
 			nSelected = 0;
 			for (int i = 0; i < lvFiles.Items.Count; i++)
 			{
-				ListViewItem item = lvFiles.Items[i] as ListViewItem;
+				ListViewItem item = lvFiles.Items[i];
 				if (item.Selected)
 				{
 					++nSelected;

@@ -186,8 +186,6 @@ namespace NorneRo
         {
             try
             {
-                string.Format("XMSendFolder: srcfold={0}, destfold={1}", strFolder, strDesiredFolder);
-                
                 //目标文件夹
                 string strDesiredFoldTmp = strDesiredFolder;
                 // Appends a trailing backslash only when one is missing, so a path already ending
