@@ -43,10 +43,10 @@ namespace NorneRo
         {
             GeneralInfo gi = new GeneralInfo();
 
-            byte[] kk = new byte[512];
-            BitConverter.GetBytes(512).CopyTo(kk, 0);     //dwTotalSize = buf lenghth
+            byte[] lineGeneralInfo = new byte[512];
+            BitConverter.GetBytes(512).CopyTo(lineGeneralInfo, 0);     //dwTotalSize = buf lenghth
 
-            if (lineGetGeneralInfo(l.hLine, kk) != 0)
+            if (lineGetGeneralInfo(l.hLine, lineGeneralInfo) != 0)
             {
                 int nLastError = Marshal.GetLastWin32Error();
                 throw new Win32Exception(nLastError, "TAPI error:" + nLastError.ToString("X"));

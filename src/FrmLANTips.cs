@@ -30,13 +30,13 @@ namespace NorneRo
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager c = new System.ComponentModel.ComponentResourceManager(typeof(FrmLANTips));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmLANTips));
             this.lblTips = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // lblTips
             // 
-            c.ApplyResources(this.lblTips, "lblTips");
+            resources.ApplyResources(this.lblTips, "lblTips");
             this.lblTips.ForeColor = System.Drawing.Color.White;
             this.lblTips.Name = "lblTips";
             // 
@@ -44,7 +44,7 @@ namespace NorneRo
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            c.ApplyResources(this, "$this");
+            resources.ApplyResources(this, "$this");
             this.BackColor = System.Drawing.Color.FromArgb(33, 40, 41);
             this.Controls.Add(this.lblTips);
             this.ForeColor = System.Drawing.Color.White;

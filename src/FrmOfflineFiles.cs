@@ -232,14 +232,14 @@ namespace NorneRo
 					++nSelected;
 
 					OFFLINEFILEINFO fileInfo = (OFFLINEFILEINFO)(lvFiles.Items[i].Tag);
-					bool bAmrFile = false;
-					// Either a ziped value of "1" or this title prefix marks the file as
-					// compressed audio.
+					bool bZip = false;
+					// Either a ziped value of "1" or this title prefix marks the file as a
+					// zip package, which the download unzips.
 					if (fileInfo.strZiped.Equals("1") || fileInfo.strTitle.StartsWith("XMediaWeb"))
 					{
-						bAmrFile = true;
+						bZip = true;
 					}
-					CXMDownload xmDownload = new CXMDownload(fileInfo.strUrl, fileInfo.strTitle, nSelected, nSelectedCount, 1000, bAmrFile);
+					CXMDownload xmDownload = new CXMDownload(fileInfo.strUrl, fileInfo.strTitle, nSelected, nSelectedCount, 1000, bZip);
 					System.Threading.ThreadStart threadStart = new System.Threading.ThreadStart(xmDownload.XMGetFilesFromServer);
 					System.Threading.Thread thread = new System.Threading.Thread(threadStart);
 					// Each selected file gets its own thread, so downloads run side by side

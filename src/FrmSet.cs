@@ -47,13 +47,13 @@ namespace NorneRo
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager c = new System.ComponentModel.ComponentResourceManager(typeof(FrmSet));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmSet));
             this.cbAutoUpdate = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 
             // cbAutoUpdate
             // 
-            c.ApplyResources(this.cbAutoUpdate, "cbAutoUpdate");
+            resources.ApplyResources(this.cbAutoUpdate, "cbAutoUpdate");
             this.cbAutoUpdate.ForeColor = System.Drawing.Color.White;
             this.cbAutoUpdate.Name = "cbAutoUpdate";
             this.cbAutoUpdate.Checked = CXMUserInfo.XMIsAutoUpdate();
@@ -63,7 +63,7 @@ namespace NorneRo
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            c.ApplyResources(this, "$this");
+            resources.ApplyResources(this, "$this");
             this.BackColor = System.Drawing.Color.FromArgb(33, 40, 41);
             this.Controls.Add(this.cbAutoUpdate);
             this.ForeColor = System.Drawing.Color.White;

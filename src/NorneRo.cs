@@ -292,7 +292,7 @@ namespace NorneRo
             m_frmProgress=new FrmXMProgress();
             // Listener setup runs on a pool thread so the constructor returns without waiting on
             // sockets. The fields it sets may still be null if the form closes early.
-            ThreadPool.QueueUserWorkItem(Inintialize);
+            ThreadPool.QueueUserWorkItem(Initialize);
             //广告
 
             try
@@ -322,7 +322,7 @@ namespace NorneRo
         ///声明下界面初始化物件，多线程加载
         /// </summary>
         /// <param name="obj"></param>
-        private void Inintialize(object obj)
+        private void Initialize(object obj)
         {
             //创建UDP监听
             xUdp =new CXMediaUDP(CXMDefs.nInport,CXMDefs.nOutPort);
@@ -553,7 +553,7 @@ namespace NorneRo
                 }
                 //关闭线程
                 udpthread .Abort ();
-                // Abort comes after the socket stops above. If Inintialize has not yet created the
+                // Abort comes after the socket stops above. If Initialize has not yet created the
                 // threads, Abort throws and the catch ends shutdown here.
                 tcpthread .Abort ();
                 fileThread .Abort ();
