@@ -12,20 +12,20 @@ namespace NorneRo
 	{
 
 		private MainMenu mainMenu1;
-		private MenuItem menuItem1;
+		private MenuItem menuReturn;
 		private ListView lvFileManager;
 		private FOLDERTYPE m_nFoldType;
-		private MenuItem menuItem2;
-		private MenuItem menuItem3;
-		private MenuItem menuItem4;
+		private MenuItem menuOperate;
+		private MenuItem menuDelete;
+		private MenuItem menuOpen;
 		private ContextMenu contextMenu;
 		private System.ComponentModel.IContainer components;		//必需的设计器变量。
 		private ImageList imageList;
 		public FrmListView()
 		{			
 			InitializeComponent();
-			contextMenu.MenuItems.Add(this.menuItem4);
-			contextMenu.MenuItems.Add(this.menuItem3);
+			contextMenu.MenuItems.Add(this.menuOpen);
+			contextMenu.MenuItems.Add(this.menuDelete);
 		}
 
 		public FrmListView(FOLDERTYPE nFoldType)
@@ -191,7 +191,7 @@ namespace NorneRo
 		}
 
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuReturn_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
 			this.Dispose();
@@ -211,7 +211,7 @@ namespace NorneRo
 			}
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void menuDelete_Click(object sender, System.EventArgs e)
 		{
 			for (int i = 0; i < lvFileManager.Items.Count; ++i)
 			{
@@ -246,7 +246,7 @@ namespace NorneRo
 			this.lvFileManager.Refresh() ;
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void menuOpen_Click(object sender, System.EventArgs e)
 		{
 			//启动文件
 			for (int i = 0; i < lvFileManager.Items.Count; ++i)
@@ -298,25 +298,25 @@ namespace NorneRo
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmListView));
 			mainMenu1 = new System.Windows.Forms.MainMenu();
-			menuItem1 = new System.Windows.Forms.MenuItem();
-			menuItem2 = new System.Windows.Forms.MenuItem();
-			menuItem3 = new System.Windows.Forms.MenuItem();
-			menuItem4 = new System.Windows.Forms.MenuItem();
+			menuReturn = new System.Windows.Forms.MenuItem();
+			menuOperate = new System.Windows.Forms.MenuItem();
+			menuDelete = new System.Windows.Forms.MenuItem();
+			menuOpen = new System.Windows.Forms.MenuItem();
 			contextMenu = new System.Windows.Forms.ContextMenu();
 			lvFileManager = new System.Windows.Forms.ListView();
 			imageList = new System.Windows.Forms.ImageList();
 			SuspendLayout();
-			mainMenu1.MenuItems.Add(menuItem1);
-			mainMenu1.MenuItems.Add(menuItem2);
-			resources.ApplyResources(menuItem1, "menuItem1");
-			menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
-			resources.ApplyResources(menuItem2, "menuItem2");
-			menuItem2.MenuItems.Add(menuItem3);
-			menuItem2.MenuItems.Add(menuItem4);
-			resources.ApplyResources(menuItem3, "menuItem3");
-			menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
-			resources.ApplyResources(menuItem4, "menuItem4");
-			menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			mainMenu1.MenuItems.Add(menuReturn);
+			mainMenu1.MenuItems.Add(menuOperate);
+			resources.ApplyResources(menuReturn, "menuReturn");
+			menuReturn.Click += new System.EventHandler(this.menuReturn_Click);
+			resources.ApplyResources(menuOperate, "menuOperate");
+			menuOperate.MenuItems.Add(menuDelete);
+			menuOperate.MenuItems.Add(menuOpen);
+			resources.ApplyResources(menuDelete, "menuDelete");
+			menuDelete.Click += new System.EventHandler(this.menuDelete_Click);
+			resources.ApplyResources(menuOpen, "menuOpen");
+			menuOpen.Click += new System.EventHandler(this.menuOpen_Click);
 	
 			resources.ApplyResources(lvFileManager, "lvFileManager");
 			lvFileManager.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(33)), ((System.Byte)(40)), ((System.Byte)(41)));
