@@ -170,8 +170,6 @@ namespace NorneRo
                 byte[] msg = Encoding.Default.GetBytes(strMsg);
                 socket.SendTo(msg, msg.Length, SocketFlags.None, remoteEP);
                 socket.Shutdown(SocketShutdown.Both);
-                socket.Close();
-               
             }
             catch
             {

@@ -129,8 +129,6 @@ namespace NorneRo
                         }
                         nLenTotal += nSend;
                     }
-
-                    fs.Close();
                 }
                 else
                 {
@@ -138,7 +136,6 @@ namespace NorneRo
                 }
 
                 s.Shutdown(SocketShutdown.Both);
-                s.Close();
             }
             catch (Exception e)
             {
